@@ -188,8 +188,7 @@ namespace ClientHost
                     }
                     else
                     {
-                        // The status is passed as its enum name, the same form the card code uses
-                        // for result codes.
+                        // The status is passed as its result code, the same form the card code uses.
                         ret = new Basic4InfoDTO(ApStatus.USER_CANCELED.ToString());
                     }
                     PostMessage(SerializeJson(ret));

@@ -26,7 +26,7 @@ namespace MKPF
         /// <param name="resultCode">結果番号</param>
         public MKPFException(String message, String resultCode) : base(message)
         {
-            // ResultCode carries an ApStatus name such as E_TIMEOUT or a plain code such as "9".
+            // ResultCode carries an ApStatus code such as E_TIMEOUT or a plain code such as "9".
             // The parameterless constructor leaves it null.
             this.ResultCode = resultCode;
         }

@@ -1,6 +1,5 @@
 using MKPF;
 using Pcsc;
-using PCSC;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using MKPF.dto;
 using MKPF.SmartCardUtils;
-using PCSC;
 using Pcsc;
 using System;
 using System.Windows.Forms;

@@ -8,7 +8,7 @@ namespace MKPF
     /// so renaming one changes the format.
     /// </summary>
     [DataContract]
-    class Stage1SignParameterDTO
+    class BrowserInputDTO
     {
         [ DataMember( Order=1 ) ]
         public String className { get; set; }
