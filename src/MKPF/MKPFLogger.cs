@@ -85,6 +85,10 @@ namespace MKPF
         /// </summary>
         public void Error(String msg)
         {
+            if (logLevel >= LogLevel.ERROR)
+            {
+                OutputLog(LogLevel.ERROR, msg);
+            }
         }
 
         /// <summary>
@@ -92,6 +96,10 @@ namespace MKPF
         /// </summary>
         public void Error(String msg, Exception ex)
         {
+            if (logLevel >= LogLevel.ERROR)
+            {
+                OutputLog(LogLevel.ERROR, msg + Environment.NewLine + ex);
+            }
         }
 
         /// <summary>
@@ -99,6 +107,10 @@ namespace MKPF
         /// </summary>
         public void Info(String msg)
         {
+            if (logLevel >= LogLevel.INFO)
+            {
+                OutputLog(LogLevel.INFO, msg);
+            }
         }
 
         /// <summary>
@@ -106,6 +118,10 @@ namespace MKPF
         /// </summary>
         public void Debug(string msg)
         {
+            if (logLevel >= LogLevel.DEBUG)
+            {
+                OutputLog(LogLevel.DEBUG, msg);
+            }
         }
 
         /// <summary>
@@ -121,6 +137,11 @@ namespace MKPF
             // from interleaving.
             lock (lockObj)
             {
+                // The file is opened on the first line to be written, beside the executable.
+                if (logWriter == null)
+                {
+                    InitLogWriter(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, LogFileName)));
+                }
                 logWriter.WriteLine(outputStr);
             }
         }
