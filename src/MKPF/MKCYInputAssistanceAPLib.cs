@@ -39,6 +39,8 @@ namespace MKPF
         /// <param name="randomNum">乱数文字列(任意の文字列)</param>
         public async System.Threading.Tasks.Task<Basic4InfoDTO> Read4Information(string password, string randomNum)
         {
+            // 前回の呼び出しで0になったカウントを1に戻す
+            _finishEvent.Reset();
             try
             {
                 var smartCard = await Cardreader();
@@ -100,8 +102,8 @@ namespace MKPF
             finally
             {
                 // Signalled on every exit path, success or failure, so a waiter on the countdown
-                // event is always released. The event starts at count 1, so a second call on the
-                // same instance would signal past zero and throw.
+                // event is always released. Each call resets the count to 1 first, so a second call
+                // on the same instance signals it once again.
                 _finishEvent.Signal();
             }
         }
@@ -525,8 +527,11 @@ namespace MKPF
                 rng.GetBytes(randValues);
             }
 
-            var provider = new SHA256CryptoServiceProvider();
-            var hashRand = provider.ComputeHash(randValues);
+            byte[] hashRand;
+            using (var provider = new SHA256CryptoServiceProvider())
+            {
+                hashRand = provider.ComputeHash(randValues);
+            }
 
             Logger.Debug($"ハッシュ化乱数({hashRand.Length})\t{BitConverter.ToString(hashRand)}");
 

@@ -209,12 +209,14 @@ namespace Windows.Devices.SmartCards
         }
 
         /// <summary>
-        /// Tag, length and value; a length of 128 and more in the 82 form.
+        /// Tag, length and value; a length of 128 to 255 in the 81 form, of 256 and more in the 82 form.
         /// </summary>
         private static byte[] Tlv(int tag, byte[] value)
         {
             var length = value.Length < 0x80
                 ? new byte[] { (byte)value.Length }
+                : value.Length < 0x100
+                ? new byte[] { 0x81, (byte)value.Length }
                 : new byte[] { 0x82, (byte)(value.Length >> 8), (byte)value.Length };
             return Concat(new byte[] { (byte)(tag >> 8), (byte)tag }, length, value);
         }

@@ -77,6 +77,28 @@ namespace MKPFWindowsClientApp.Tests
         }
 
         [Fact]
+        public async Task Read4Information_SecondCallOnOneInstance_ReadsAgain()
+        {
+            var lib = new MKCYInputAssistanceAPLib();
+            await lib.Read4Information("1234", RandomNum);
+
+            Assert.Equal(ResultCode.SUCCESS, (await lib.Read4Information("1234", RandomNum)).Result);
+        }
+
+        [Fact]
+        public async Task Read4Information_AddressOf128To255Bytes_ReadsItWhole()
+        {
+            var address = string.Concat(Enumerable.Repeat("東京都千代田区霞が関一丁目", 5));
+            File.WriteAllText(cardFile, File.ReadAllText(cardFile).Replace("東京都千代田区霞が関一丁目１番１号", address));
+
+            var ret = await Read("1234");
+
+            Assert.Equal(ResultCode.SUCCESS, ret.Result);
+            Assert.Equal(address, ret.Address);
+            Assert.Equal("19850401", ret.Birthday);
+        }
+
+        [Fact]
         public void PasswordForm_OkButton_ReturnsOkAndText()
         {
             using (var form = new MKCYInputAssistanceAPForm())

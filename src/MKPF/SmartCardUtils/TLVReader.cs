@@ -69,7 +69,7 @@ namespace MKPF.SmartCardUtils
             }
 
             // This peek does not advance the offset. The same byte is either reread as the start
-            // of the 3-byte length or taken as the 1-byte length.
+            // of the 3-byte or 2-byte length or taken as the 1-byte length.
             byte[] one = await ReadCardElementsSimple(this.offset, 1);
             int valueLength;
             // 0x82 means two length bytes follow. For example, 82 01 2C gives 300.
@@ -79,6 +79,13 @@ namespace MKPF.SmartCardUtils
                 this.length = await ReadCardElementsSimple(this.offset, 3);
                 this.offset += this.length.Length;
                 valueLength = (this.length[1] << 8) + this.length[2];
+            }
+            // 0x81 means one length byte follows. For example, 81 C8 gives 200.
+            else if (one[0] == 0x81)
+            {
+                this.length = await ReadCardElementsSimple(this.offset, 2);
+                this.offset += this.length.Length;
+                valueLength = this.length[1];
             }
             else
             {

@@ -58,8 +58,10 @@ namespace MKPF.dto
             l.AddRange(PublicKey);
             var ba = l.ToArray();
 
-            var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider();
-            return sha256.ComputeHash(ba);
+            using (var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
+            {
+                return sha256.ComputeHash(ba);
+            }
         }
 
         /// <summary>

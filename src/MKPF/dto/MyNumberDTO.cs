@@ -70,8 +70,10 @@ namespace MKPF.dto
             l.AddRange(FourInfoHash);
             var ba = l.ToArray();
 
-            var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider();
-            return sha256.ComputeHash(ba);
+            using (var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
+            {
+                return sha256.ComputeHash(ba);
+            }
         }
 
         public override string ToString()

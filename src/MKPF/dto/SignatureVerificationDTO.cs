@@ -50,8 +50,10 @@ namespace MKPF.dto
         /// </summary>
         public byte[] GetSHA256Hash()
         {
-            var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider();
-            return sha256.ComputeHash(PublicKey);
+            using (var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
+            {
+                return sha256.ComputeHash(PublicKey);
+            }
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace MKPF.test
 
         /// <summary>
         /// Manual check of the PIN form and card read, using a fixed 32-character randomNum. The
-        /// process exits only after OK; on Cancel the method just returns.
+        /// process exits only after OK; on Cancel the method disposes the form and returns.
         /// </summary>
         public static void TestMainLogic()
         {
@@ -28,6 +28,7 @@ namespace MKPF.test
                 logger.Debug("テスト終了");
                 Environment.Exit(0);
             }
+            frmPassword.Dispose();
         }
     }
 }
