@@ -189,7 +189,7 @@ namespace ClientHost
                     else
                     {
                         // The status is passed as its result code, the same form the card code uses.
-                        ret = new Basic4InfoDTO(ApStatus.USER_CANCELED.ToString());
+                        ret = new Basic4InfoDTO(ApStatus.USER_CANCELED);
                     }
                     PostMessage(SerializeJson(ret));
                     Environment.Exit(0);

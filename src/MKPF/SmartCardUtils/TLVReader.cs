@@ -143,7 +143,7 @@ namespace MKPF.SmartCardUtils
                     string message = string.Format("バイナリデータ読み出しに失敗={0}", response);
                     logger.Error(message);
                     // Any failing status word is reported with the E_TIMEOUT result code.
-                    throw new MKPFException(message, ApStatus.E_TIMEOUT.ToString());
+                    throw new MKPFException(message, ApStatus.E_TIMEOUT);
                 }
                 Array.Copy(response.ResponseData, 0, data, readCnt, response.ResponseData.Length);
                 readCnt += (ushort)(rest != 0 ? rest : 256);
