@@ -288,7 +288,7 @@ namespace ClientHost
             // below.
             using (Stream stdout = Console.OpenStandardOutput())
             {
-                for (int idx = 0; idx < 4; ++idx)
+                for (int idx = 0; idx < lbs.Length; ++idx)
                 {
                     // 1バイトずつ出力
                     stdout.WriteByte(lbs[idx]);
