@@ -77,7 +77,7 @@ namespace MKPF
                     Logger.Debug("すべての処理に成功");
                     // Result code "0" marks success; failures return only a code: the
                     // card-reported code from MKPFException, or "9" for any other exception.
-                    return new Basic4InfoDTO("0",
+                    return new Basic4InfoDTO(ResultCode.SUCCESS,
                         Encoding.UTF8.GetString(fourInfoDto.Name),
                         Encoding.UTF8.GetString(fourInfoDto.Address),
                         Encoding.UTF8.GetString(fourInfoDto.Birthday),
@@ -97,7 +97,7 @@ namespace MKPF
             {
                 Logger.Error("エラー終了", e);
 
-                return new Basic4InfoDTO("9");
+                return new Basic4InfoDTO(ResultCode.OTHER_ERROR);
             }
             finally
             {
@@ -123,7 +123,7 @@ namespace MKPF
             {
                 Logger.Error("カードリーダ未検出");
                 Logger.Error("カードリーダ情報が読み取れませんでした。");
-                throw new MKPFException("カードリーダ情報が読み取れませんでした。", "9");
+                throw new MKPFException("カードリーダ情報が読み取れませんでした。", ResultCode.OTHER_ERROR);
             }
 
             SmartCard card = null;
@@ -146,7 +146,7 @@ namespace MKPF
             }
             if (card == null)
             {
-                throw new MKPFException("カードが見つかりませんでした。", "9");
+                throw new MKPFException("カードが見つかりませんでした。", ResultCode.OTHER_ERROR);
             }
             return card;
         }
@@ -174,7 +174,7 @@ namespace MKPF
             var result = await connection.TransceiveAsync(new CommandSelectInputAssistanceAP());
             if (!result.Succeeded)
             {
-                throw new MKPFException("券面入力補助APセレクトに失敗", "9");
+                throw new MKPFException("券面入力補助APセレクトに失敗", ResultCode.OTHER_ERROR);
             }
         }
 
@@ -193,7 +193,7 @@ namespace MKPF
                 var result = await connection.TransceiveAsync(new CommandReadAPBasicInfo());
                 if (!result.Succeeded)
                 {
-                    throw new MKPFException("AP基本情報選択に失敗", "9");
+                    throw new MKPFException("AP基本情報選択に失敗", ResultCode.OTHER_ERROR);
                 }
             }
 
@@ -205,7 +205,7 @@ namespace MKPF
                 // 読み込んだバージョンが1以外の場合は処理対象外として終了
                 if (baseInfoDto.APVersion[0] != 0x01)
                 {
-                    throw new MKPFException("処理対象外のAP仕様バージョンのため終了", "9");
+                    throw new MKPFException("処理対象外のAP仕様バージョンのため終了", ResultCode.OTHER_ERROR);
                 }
                 return baseInfoDto;
             }
@@ -231,15 +231,15 @@ namespace MKPF
                     // 16進数の下1桁で試行回数許容値を取得して表示する
                     var trialCount = result.SW2 & 0xf;
                     Logger.Info($"試行回数許容値={trialCount}");
-                    throw new MKPFException("パスワードエラー", "2");
+                    throw new MKPFException("パスワードエラー", ResultCode.PASSWORD_ERROR);
                 }
                 // SW1=69 SW2=84の場合
                 if (result.SW1 == 0x69 && result.SW2 == 0x84)
                 {
-                    throw new MKPFException("券面事項入力補助AP閉塞エラー", "3");
+                    throw new MKPFException("券面事項入力補助AP閉塞エラー", ResultCode.AP_LOCKED);
                 }
                 // 予期しないSW1またはSW2だった場合
-                throw new MKPFException("4PIN照合エラー時のSW1とSW2の値が想定外", "9");
+                throw new MKPFException("4PIN照合エラー時のSW1とSW2の値が想定外", ResultCode.OTHER_ERROR);
             }
         }
 
@@ -257,7 +257,7 @@ namespace MKPF
                 var result = await connection.TransceiveAsync(new CommandSelectInternalAuth());
                 if (!result.Succeeded)
                 {
-                    throw new MKPFException("内部認証用公開鍵選択に失敗", "9");
+                    throw new MKPFException("内部認証用公開鍵選択に失敗", ResultCode.OTHER_ERROR);
                 }
             }
 
@@ -284,7 +284,7 @@ namespace MKPF
                 var result = await connection.TransceiveAsync(new CommandSelectSignatureVerification());
                 if (!result.Succeeded)
                 {
-                    throw new MKPFException("署名検証用公開鍵証明書選択に失敗", "9");
+                    throw new MKPFException("署名検証用公開鍵証明書選択に失敗", ResultCode.OTHER_ERROR);
                 }
             }
 
@@ -356,7 +356,7 @@ namespace MKPF
             var swDataFileRecord = swDataFileRecords.Find(rec => rec.KeyID.SequenceEqual(keyId));
             if (swDataFileRecord == null)
             {
-                throw new MKPFException("鍵IDに一致するSWデータファイルのレコードが存在しませんでした", "9");
+                throw new MKPFException("鍵IDに一致するSWデータファイルのレコードが存在しませんでした", ResultCode.OTHER_ERROR);
             }
             Logger.Debug(string.Format("鍵IDが一致するレコード={0}", swDataFileRecord));
 
@@ -381,7 +381,7 @@ namespace MKPF
                 // 検証できなかった場合には強制終了
                 if (!result)
                 {
-                    throw new MKPFException("証明書検証用公開鍵（署名検証用）による署名検証用公開鍵証明書の検証に失敗", "9");
+                    throw new MKPFException("証明書検証用公開鍵（署名検証用）による署名検証用公開鍵証明書の検証に失敗", ResultCode.OTHER_ERROR);
                 }
             }
         }
@@ -417,7 +417,7 @@ namespace MKPF
                 // 検証できなかった場合には強制終了
                 if (!result)
                 {
-                    throw new MKPFException("署名検証用公開鍵証明書による内部認証用公開鍵の検証に失敗", "9");
+                    throw new MKPFException("署名検証用公開鍵証明書による内部認証用公開鍵の検証に失敗", ResultCode.OTHER_ERROR);
                 }
             }
         }
@@ -436,7 +436,7 @@ namespace MKPF
                 var result = await connection.TransceiveAsync(new CommandReadFourInfo());
                 if (!result.Succeeded)
                 {
-                    throw new MKPFException("4情報選択に失敗", "9");
+                    throw new MKPFException("4情報選択に失敗", ResultCode.OTHER_ERROR);
                 }
 
             }
@@ -462,7 +462,7 @@ namespace MKPF
                 var result = await connection.TransceiveAsync(new ReadMyNumber());
                 if (!result.Succeeded)
                 {
-                    throw new MKPFException("個人番号・4情報署名選択に失敗", "9");
+                    throw new MKPFException("個人番号・4情報署名選択に失敗", ResultCode.OTHER_ERROR);
                 }
             }
 
@@ -506,7 +506,7 @@ namespace MKPF
                 // 検証できなかった場合には強制終了
                 if (!result)
                 {
-                    throw new MKPFException("署名検証用公開鍵による署名データの検証に失敗", "9");
+                    throw new MKPFException("署名検証用公開鍵による署名データの検証に失敗", ResultCode.OTHER_ERROR);
                 }
             }
         }
@@ -548,7 +548,7 @@ namespace MKPF
             var innerAuthResponse = await connection.TransceiveAsync(new CommandInternalAuth(authCode));
             if (!innerAuthResponse.Succeeded)
             {
-                throw new MKPFException("内部認証に失敗", "9");
+                throw new MKPFException("内部認証に失敗", ResultCode.OTHER_ERROR);
             }
 
             var asn1 = innerAuthResponse.ResponseData;
@@ -574,7 +574,7 @@ namespace MKPF
                 // 検証できなかった場合には強制終了
                 if (!result)
                 {
-                    throw new MKPFException("内部認証の署名検証に失敗", "9");
+                    throw new MKPFException("内部認証の署名検証に失敗", ResultCode.OTHER_ERROR);
                 }
             }
 
@@ -614,7 +614,7 @@ namespace MKPF
             var result = await connection.TransceiveAsync(new CommandSelectApJpki());
             if (!result.Succeeded)
             {
-                throw new MKPFException("JPKIAP選択に失敗", "9");
+                throw new MKPFException("JPKIAP選択に失敗", ResultCode.OTHER_ERROR);
             }
         }
 
@@ -630,7 +630,7 @@ namespace MKPF
             var result = await connection.TransceiveAsync(new CommandSelectAuthUserCert());
             if (!result.Succeeded)
             {
-                throw new MKPFException("利用者証明用電子証明書選択に失敗", "9");
+                throw new MKPFException("利用者証明用電子証明書選択に失敗", ResultCode.OTHER_ERROR);
             }
         }
 

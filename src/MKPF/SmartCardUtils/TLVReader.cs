@@ -65,7 +65,7 @@ namespace MKPF.SmartCardUtils
             {
                 // Result code "9" marks a tag mismatch. The offset has already moved past the
                 // wrong tag.
-                throw new MKPFException("読み込んだTAGの値が想定の値と一致しません。想定=" + BitConverter.ToString(acceptTag) + " 実際=" + BitConverter.ToString(tag), "9");
+                throw new MKPFException("読み込んだTAGの値が想定の値と一致しません。想定=" + BitConverter.ToString(acceptTag) + " 実際=" + BitConverter.ToString(tag), ResultCode.OTHER_ERROR);
             }
 
             // This peek does not advance the offset. The same byte is either reread as the start
