@@ -53,7 +53,7 @@ namespace MKPF
                     // with code "2" and a blocked applet throws with code "3".
                     await AuthenticationWith4Pin(connection, password);
                     var internalAuthDto = await InternalAuthPKeyRead(connection);
-                    var signatureVerificationDto = await SignatureVeritifyRead(connection);
+                    var signatureVerificationDto = await SignatureVerificationRead(connection);
                     var swDataFileRecords = ReadVerifyCertPKey();
                     // The key ID comes from the certificate read off the card and selects which
                     // embedded trust-anchor record verifies that certificate; a card whose key ID
@@ -275,7 +275,7 @@ namespace MKPF
         /// 署名検証用公開鍵証明書の読み出し
         /// </summary>
         /// <param name="connection">スマートカードへの接続オブジェクト</param>
-        private async System.Threading.Tasks.Task<SignatureVerificationDTO> SignatureVeritifyRead(SmartCardConnection connection)
+        private async System.Threading.Tasks.Task<SignatureVerificationDTO> SignatureVerificationRead(SmartCardConnection connection)
         {
             Logger.Debug("----署名検証用公開鍵証明書読み出し(ReadSigPKeyCert)----");
             {

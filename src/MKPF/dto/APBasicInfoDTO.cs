@@ -24,17 +24,17 @@ namespace MKPF.dto
         /// <summary>
         /// APバージョン情報
         /// </summary>
-        public byte[] APIdentiferInfoTag { get; } = { 0xdf, 0x41 };
+        public byte[] APIdentifierInfoTag { get; } = { 0xdf, 0x41 };
 
         /// <summary>
         /// APバージョン情報の長さ
         /// </summary>
-        public byte[] APIdentiferInfoLength { get; private set; }
+        public byte[] APIdentifierInfoLength { get; private set; }
 
         /// <summary>
         /// APバージョン情報の値
         /// </summary>
-        public byte[] APIdentiferInfo { get; private set; }
+        public byte[] APIdentifierInfo { get; private set; }
 
         /// <summary>
         /// 鍵IDタグ
@@ -74,9 +74,9 @@ namespace MKPF.dto
             authInfoDTO.Length = reader.Length;
 
             // APバージョン情報をREAD
-            await reader.ReadTriple(authInfoDTO.APIdentiferInfoTag);
-            authInfoDTO.APIdentiferInfoLength = reader.Length;
-            authInfoDTO.APIdentiferInfo = reader.Value;
+            await reader.ReadTriple(authInfoDTO.APIdentifierInfoTag);
+            authInfoDTO.APIdentifierInfoLength = reader.Length;
+            authInfoDTO.APIdentifierInfo = reader.Value;
             // 鍵IDをREAD
             await reader.ReadTriple(authInfoDTO.KeyIDTag);
             authInfoDTO.KeyIDLength = reader.Length;
@@ -94,7 +94,7 @@ namespace MKPF.dto
                 byte[] ret = new byte[1];
                 // The version is the first byte of the DF41 value. An empty value makes Array.Copy
                 // throw.
-                Array.Copy(this.APIdentiferInfo, 0, ret, 0, ret.Length);
+                Array.Copy(this.APIdentifierInfo, 0, ret, 0, ret.Length);
                 return ret;
             }
         }
@@ -108,9 +108,9 @@ namespace MKPF.dto
         {
             return "全体タグ=" + BitConverter.ToString(this.Tag)
                 + ", 全体長さ=" + BitConverter.ToString(this.Length)
-                + ", AP識別情報タグ=" + BitConverter.ToString(this.APIdentiferInfoTag)
-                + ", AP識別情報長さ=" + BitConverter.ToString(this.APIdentiferInfoLength)
-                + ", AP識別情報=" + BitConverter.ToString(this.APIdentiferInfo)
+                + ", AP識別情報タグ=" + BitConverter.ToString(this.APIdentifierInfoTag)
+                + ", AP識別情報長さ=" + BitConverter.ToString(this.APIdentifierInfoLength)
+                + ", AP識別情報=" + BitConverter.ToString(this.APIdentifierInfo)
                 + ", 鍵IDタグ=" + BitConverter.ToString(this.KeyIDTag)
                 + ", 鍵ID長さ=" + BitConverter.ToString(this.KeyIDLength)
                 + ", 証明書検証用公開鍵_外部認証用_鍵ID=" + BitConverter.ToString(this.KeyID);
