@@ -459,7 +459,7 @@ namespace MKPF
             {
                 // 個人番号・4情報署名選択
                 Logger.Debug("個人番号・4情報署名選択");
-                var result = await connection.TransceiveAsync(new ReadMyNumber());
+                var result = await connection.TransceiveAsync(new CommandReadMyNumber());
                 if (!result.Succeeded)
                 {
                     throw new MKPFException("個人番号・4情報署名選択に失敗", ResultCode.OTHER_ERROR);
@@ -673,14 +673,14 @@ namespace MKPF
 
             // ハッシュ対象
 
-            var encrypt = Encoding.UTF8.GetBytes(target);
+            var targetBytes = Encoding.UTF8.GetBytes(target);
 
             using (var hmac = new HMACSHA256(key))
             {
                 // Result is 64 uppercase hex characters: the 32-byte HMAC-SHA256 with the dashes
                 // removed.
                 return BitConverter.ToString(
-                        hmac.ComputeHash(encrypt))
+                        hmac.ComputeHash(targetBytes))
                         .ToUpper().Replace("-", "");
             }
         }

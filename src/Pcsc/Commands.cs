@@ -62,9 +62,9 @@ namespace Pcsc
         }
     }
 
-    public class ReadMyNumber : Iso7816.ApduCommand
+    public class CommandReadMyNumber : Iso7816.ApduCommand
     {
-        public ReadMyNumber() : base(0x00, 0xA4, 0x02, 0x0c, Util.StringToBytes("0003"))
+        public CommandReadMyNumber() : base(0x00, 0xA4, 0x02, 0x0c, Util.StringToBytes("0003"))
         {
             // With empty constructor
         }

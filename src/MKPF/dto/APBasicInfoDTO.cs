@@ -66,22 +66,22 @@ namespace MKPF.dto
             // FF40 wraps DF41 and DF42. ReadPair on FF40 leaves the offset at its contents, so the
             // inner items are read next, in this fixed order.
             MKPF.SmartCardUtils.TLVReader reader = new MKPF.SmartCardUtils.TLVReader(connection);
-            APBasicInfoDTO authInfoDTO = new APBasicInfoDTO();
+            APBasicInfoDTO apBasicInfoDTO = new APBasicInfoDTO();
             // AP基本情報
-            await reader.ReadPair(authInfoDTO.Tag);
+            await reader.ReadPair(apBasicInfoDTO.Tag);
             // The outer length is kept, but it does not limit the inner reads, and items after
             // DF42 are not read.
-            authInfoDTO.Length = reader.Length;
+            apBasicInfoDTO.Length = reader.Length;
 
             // APバージョン情報をREAD
-            await reader.ReadTriple(authInfoDTO.APIdentifierInfoTag);
-            authInfoDTO.APIdentifierInfoLength = reader.Length;
-            authInfoDTO.APIdentifierInfo = reader.Value;
+            await reader.ReadTriple(apBasicInfoDTO.APIdentifierInfoTag);
+            apBasicInfoDTO.APIdentifierInfoLength = reader.Length;
+            apBasicInfoDTO.APIdentifierInfo = reader.Value;
             // 鍵IDをREAD
-            await reader.ReadTriple(authInfoDTO.KeyIDTag);
-            authInfoDTO.KeyIDLength = reader.Length;
-            authInfoDTO.KeyID = reader.Value;
-            return authInfoDTO;
+            await reader.ReadTriple(apBasicInfoDTO.KeyIDTag);
+            apBasicInfoDTO.KeyIDLength = reader.Length;
+            apBasicInfoDTO.KeyID = reader.Value;
+            return apBasicInfoDTO;
         }
 
         /// <summary>
