@@ -551,8 +551,6 @@ namespace MKPF
                 throw new MKPFException("内部認証に失敗", ResultCode.OTHER_ERROR);
             }
 
-            var asn1 = innerAuthResponse.ResponseData;
-
             using (var rsaCryptoServiceProvider = new RSACryptoServiceProvider(2048))
             {
 
@@ -567,7 +565,7 @@ namespace MKPF
                 var result = rsaCryptoServiceProvider.VerifyHash(
                     hashRand,
                     CryptoConfig.MapNameToOID("SHA256"),
-                    asn1);
+                    innerAuthResponse.ResponseData);
 
                 Logger.Debug(string.Format("署名検証結果={0}", result));
 

@@ -75,7 +75,6 @@ namespace MKPF.SmartCardUtils
             // 0x82 means two length bytes follow. For example, 82 01 2C gives 300.
             if (one[0] == 0x82)
             {
-                this.length = new byte[3];
                 this.length = await ReadCardElementsSimple(this.offset, 3);
                 this.offset += this.length.Length;
                 valueLength = (this.length[1] << 8) + this.length[2];

@@ -56,11 +56,10 @@ namespace MKPF.dto
             l.AddRange(PublicKeyTag);
             l.AddRange(PublicKeyLength);
             l.AddRange(PublicKey);
-            var ba = l.ToArray();
 
             using (var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
             {
-                return sha256.ComputeHash(ba);
+                return sha256.ComputeHash(l.ToArray());
             }
         }
 

@@ -68,11 +68,10 @@ namespace MKPF.dto
             l.AddRange(FourInfoTag);
             l.AddRange(FourInfoLength);
             l.AddRange(FourInfoHash);
-            var ba = l.ToArray();
 
             using (var sha256 = new System.Security.Cryptography.SHA256CryptoServiceProvider())
             {
-                return sha256.ComputeHash(ba);
+                return sha256.ComputeHash(l.ToArray());
             }
         }
 
