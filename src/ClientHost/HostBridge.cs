@@ -146,7 +146,7 @@ namespace ClientHost
                     {
                         /// 4情報AP。
                         MKPF.MKCYInputAssistanceAPLib cyInputAssistance = new MKPF.MKCYInputAssistanceAPLib();
-                        // 4情報税額カードを読み込む
+                        // 個人番号カードから4情報を読み込む
                         ret = cyInputAssistance.Read4Information(frmPassword.txtPassword.Text, input.randomNum).Result;
                         // Only these three statuses show a dialog. Every result, including these
                         // errors, is still serialized and posted below.

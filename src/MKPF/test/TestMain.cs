@@ -22,7 +22,7 @@ namespace MKPF.test
             {
                 /// 4情報AP。
                 MKPF.MKCYInputAssistanceAPLib cyInputAssistance = new MKPF.MKCYInputAssistanceAPLib();
-                // 税額カードから4情報とSignatureを取り出す。
+                // 個人番号カードから4情報とSignatureを取り出す。
                 Basic4InfoDTO ret = cyInputAssistance.Read4Information(frmPassword.txtPassword.Text, "12345678901234567890123456789012").Result;
                 logger.Debug(string.Format("4情報={0}",ret));
                 logger.Debug("テスト終了");
